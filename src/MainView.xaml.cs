@@ -86,35 +86,35 @@ namespace TordeZo.BuildingAcoustics
                 Properties.Settings.Default.ApplicationSettings = new ApplicationSettings
                 {
                     Mapping = Mapping.CreateDefault(),
-                    AirborneResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None, StandardPart.Airborne),
-                    ImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None, StandardPart.Impact),
-                    ImpactRubberBallResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None,
-                        StandardPart.Impact, SoundSource.RubberBall),
-                    FacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None, StandardPart.Facade),
-                    FacadeGlobalResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None, StandardPart.Facade,
-                        measurementMethod: MeasurementMethod.Global),
-                    FacadeSia2020ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Sia2020,
+                    AirborneResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109, StandardPart.Airborne),
+                    ImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109, StandardPart.Impact),
+                    ImpactRubberBallResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109,
+                        StandardPart.Impact, SoundSource.DHammerRubberball),
+                    FacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109, StandardPart.Facade),
+                    FacadeGlobalResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109, StandardPart.Facade,
+                        measurementMethod: MeasurementMethod.FieldLong),
+                    FacadeSia2020ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.SIA_2020,
                         StandardPart.Facade),
-                    FacadeGlobalDin4109ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Din4109,
-                        StandardPart.Facade, measurementMethod: MeasurementMethod.Global),
+                    FacadeGlobalDin4109ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.DIN_4109,
+                        StandardPart.Facade, measurementMethod: MeasurementMethod.FieldLong),
                     AstmAirborneResultEnabledList =
-                        ResultEnabled.CreateDefault(StandardFamily.Astm, StandardPart.Airborne),
-                    AstmImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Astm, StandardPart.Impact),
-                    AstmFacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Astm, StandardPart.Facade),
+                        ResultEnabled.CreateDefault(StandardFamily.ASTM, StandardPart.Airborne),
+                    AstmImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.ASTM, StandardPart.Impact),
+                    AstmFacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.ASTM, StandardPart.Facade),
                     Airborne10140ResultEnabledList =
-                        ResultEnabled.CreateDefault(StandardFamily.N10140, StandardPart.Airborne),
+                        ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140, StandardPart.Airborne),
                     Airborne10140TechnicalElementResultEnabledList =
-                        ResultEnabled.CreateDefault(StandardFamily.N10140, StandardPart.Airborne,
+                        ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140, StandardPart.Airborne,
                             testArrangement: TestArrangement.TechnicalElement),
                     Impact10140ResultEnabledList =
-                        ResultEnabled.CreateDefault(StandardFamily.N10140, StandardPart.Impact),
-                    ImpactRubberBall10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.N10140,
-                        StandardPart.Impact, SoundSource.RubberBall),
-                    AirborneBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Bb93,
+                        ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140, StandardPart.Impact),
+                    ImpactRubberBall10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140,
+                        StandardPart.Impact, SoundSource.DHammerRubberball),
+                    AirborneBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BB93,
                         StandardPart.Airborne),
-                    ImpactBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Bb93,
+                    ImpactBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BB93,
                         StandardPart.Impact),
-                    FacadeNen5077ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Nen5077,
+                    FacadeNen5077ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.NEN_5077_2016,
                         StandardPart.Facade)
                 }.ToString();
                 Properties.Settings.Default.Save();
@@ -128,102 +128,102 @@ namespace TordeZo.BuildingAcoustics
             if (settings.AirborneResultEnabledList == null)
             {
                 settings.AirborneResultEnabledList =
-                    ResultEnabled.CreateDefault(StandardFamily.None, StandardPart.Airborne);
+                    ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109, StandardPart.Airborne);
             }
 
             if (settings.ImpactResultEnabledList == null)
             {
-                settings.ImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None,
+                settings.ImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109,
                     StandardPart.Impact);
             }
 
             if (settings.ImpactRubberBallResultEnabledList == null)
             {
-                settings.ImpactRubberBallResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None,
-                    StandardPart.Impact, SoundSource.RubberBall);
+                settings.ImpactRubberBallResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109,
+                    StandardPart.Impact, SoundSource.DHammerRubberball);
             }
 
             if (settings.FacadeResultEnabledList == null)
             {
-                settings.FacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None,
+                settings.FacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109,
                     StandardPart.Facade);
             }
 
             if (settings.FacadeGlobalResultEnabledList == null)
             {
-                settings.FacadeGlobalResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.None,
-                    StandardPart.Facade, measurementMethod: MeasurementMethod.Global);
+                settings.FacadeGlobalResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BauSchG_DIN_4109,
+                    StandardPart.Facade, measurementMethod: MeasurementMethod.FieldLong);
             }
 
             if (settings.FacadeSia2020ResultEnabledList == null)
             {
-                settings.FacadeSia2020ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Sia2020,
+                settings.FacadeSia2020ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.SIA_2020,
                     StandardPart.Facade);
             }
 
             if (settings.FacadeGlobalDin4109ResultEnabledList == null)
             {
-                settings.FacadeGlobalDin4109ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Din4109,
-                    StandardPart.Facade, measurementMethod: MeasurementMethod.Global);
+                settings.FacadeGlobalDin4109ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.DIN_4109,
+                    StandardPart.Facade, measurementMethod: MeasurementMethod.FieldLong);
             }
 
             if (settings.AstmAirborneResultEnabledList == null)
             {
-                settings.AstmAirborneResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Astm,
+                settings.AstmAirborneResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.ASTM,
                     StandardPart.Airborne);
             }
 
             if (settings.AstmImpactResultEnabledList == null)
             {
-                settings.AstmImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Astm,
+                settings.AstmImpactResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.ASTM,
                     StandardPart.Impact);
             }
 
             if (settings.AstmFacadeResultEnabledList == null)
             {
-                settings.AstmFacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Astm,
+                settings.AstmFacadeResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.ASTM,
                     StandardPart.Facade);
             }
 
             if (settings.Airborne10140ResultEnabledList == null)
             {
-                settings.Airborne10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.N10140,
+                settings.Airborne10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140,
                     StandardPart.Airborne);
             }
 
             if (settings.Airborne10140TechnicalElementResultEnabledList == null)
             {
                 settings.Airborne10140TechnicalElementResultEnabledList = ResultEnabled.CreateDefault(
-                    StandardFamily.N10140, StandardPart.Airborne, testArrangement: TestArrangement.TechnicalElement);
+                    StandardFamily.EN_ISO_10140, StandardPart.Airborne, testArrangement: TestArrangement.TechnicalElement);
             }
 
             if (settings.Impact10140ResultEnabledList == null)
             {
-                settings.Impact10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.N10140,
+                settings.Impact10140ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.EN_ISO_10140,
                     StandardPart.Impact);
             }
 
             if (settings.ImpactRubberBall10140ResultEnabledList == null)
             {
                 settings.ImpactRubberBall10140ResultEnabledList = ResultEnabled.CreateDefault(
-                    StandardFamily.N10140, StandardPart.Impact, SoundSource.RubberBall);
+                    StandardFamily.EN_ISO_10140, StandardPart.Impact, SoundSource.DHammerRubberball);
             }
 
             if (settings.AirborneBB93ResultEnabledList == null)
             {
-                settings.AirborneBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Bb93,
+                settings.AirborneBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BB93,
                     StandardPart.Airborne);
             }
 
             if (settings.ImpactBB93ResultEnabledList == null)
             {
-                settings.ImpactBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Bb93,
+                settings.ImpactBB93ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.BB93,
                     StandardPart.Impact);
             }
 
             if (settings.FacadeNen5077ResultEnabledList == null)
             {
-                settings.FacadeNen5077ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.Nen5077,
+                settings.FacadeNen5077ResultEnabledList = ResultEnabled.CreateDefault(StandardFamily.NEN_5077_2016,
                     StandardPart.Facade);
             }
 

@@ -348,7 +348,7 @@ namespace TordeZo.BuildingAcoustics
 			StandardPart part = (StandardPart)e.Item;
 			// Facade is hidden from the list unless the family is one of these. Every other part
 			// is always shown.
-			e.Accepted = (this.NewWindowViewModel.StandardFamily == StandardFamily.ISO717 || this.NewWindowViewModel.StandardFamily == StandardFamily.DIN4109 || this.NewWindowViewModel.StandardFamily == StandardFamily.NEN5077 || this.NewWindowViewModel.StandardFamily == StandardFamily.FinnishTairisaTilaSiistaKorjaus || this.NewWindowViewModel.StandardFamily == StandardFamily.TairisaTilaSiistaKorjaus || this.NewWindowViewModel.StandardFamily == StandardFamily.FinnishTilavaatimukset || this.NewWindowViewModel.StandardFamily == StandardFamily.Tilavaatimukset || this.NewWindowViewModel.StandardFamily == StandardFamily.Svenska || (part != StandardPart.Facade));
+			e.Accepted = (this.NewWindowViewModel.StandardFamily == StandardFamily.BauSchG_DIN_4109 || this.NewWindowViewModel.StandardFamily == StandardFamily.DIN_4109 || this.NewWindowViewModel.StandardFamily == StandardFamily.NEN_5077_2016 || this.NewWindowViewModel.StandardFamily == StandardFamily.FinnishTairisaTilaSiistaKorjaus || this.NewWindowViewModel.StandardFamily == StandardFamily.TairisaTilaSiistaKorjaus || this.NewWindowViewModel.StandardFamily == StandardFamily.FinnishTilavaatimukset || this.NewWindowViewModel.StandardFamily == StandardFamily.Tilavaatimukset || this.NewWindowViewModel.StandardFamily == StandardFamily.Svenska || (part != StandardPart.Facade));
 		}
 
 		private void GroupNickname_Filter(object sender, FilterEventArgs e)

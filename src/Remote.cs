@@ -914,11 +914,11 @@ namespace TordeZo.BuildingAcoustics
         {
             if (xl2.Room == Room.Source)
                 return "W4";
-            if (xl2.Room == Room.Receive)
+            if (xl2.Room == Room.Receiving)
                 return "W5";
             if (xl2.Room == Room.Both && xl2.ActualRoom == Room.Source)
                 return "W4";
-            if (xl2.Room == Room.Both && xl2.ActualRoom == Room.Receive)
+            if (xl2.Room == Room.Both && xl2.ActualRoom == Room.Receiving)
                 return "W5";
             throw new ArgumentOutOfRangeException(nameof(xl2.Room), xl2.Room, null);
         }

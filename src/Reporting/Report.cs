@@ -216,12 +216,12 @@ namespace TordeZo.BuildingAcoustics.Reporting
                                           x.Group == Group.ApparentSoundReductionIndexOctave && x.IsEnabled) ||
                                       !model.Settings.HideAreaOfCommonPartition;
 
-            if ((standardPart == StandardPart.Wall || standardPart == StandardPart.Facade) && showCommonPartition)
+            if ((standardPart == StandardPart.Airborne || standardPart == StandardPart.Facade) && showCommonPartition)
             {
                 rowCount++;
             }
 
-            if (standardPart == StandardPart.Wall && showSourceVolume)
+            if (standardPart == StandardPart.Airborne && showSourceVolume)
             {
                 rowCount++;
             }
@@ -349,7 +349,7 @@ namespace TordeZo.BuildingAcoustics.Reporting
             }
 
             // Both conditions match the ones used to count rowCount above; change them together.
-            if ((standardPart == StandardPart.Wall || standardPart == StandardPart.Facade) && showCommonPartition)
+            if ((standardPart == StandardPart.Airborne || standardPart == StandardPart.Facade) && showCommonPartition)
             {
                 var headerRowList = new List<DataTableRow>()
                 {
@@ -362,7 +362,7 @@ namespace TordeZo.BuildingAcoustics.Reporting
                 AddRowTables(headerRowList, autoHeight: true);
             }
 
-            if (standardPart == StandardPart.Wall && showSourceVolume)
+            if (standardPart == StandardPart.Airborne && showSourceVolume)
             {
                 var headerList1 = new List<DataTableRow>()
                 {
@@ -604,7 +604,7 @@ namespace TordeZo.BuildingAcoustics.Reporting
                 }
 
                 // Layout with six adaptation terms in two rows of three, each after a 285 cell.
-                if (standardPart != StandardPart.FloorDownward)
+                if (standardPart != StandardPart.Impact)
                 {
                     var headerRows = new List<DataTableRow> {valueCell};
 
@@ -767,7 +767,7 @@ namespace TordeZo.BuildingAcoustics.Reporting
 
                 _dataY += 3;
 
-                var evaluation2 = (standardFamily == StandardFamily.EN_ISO_10140_4
+                var evaluation2 = (standardFamily == StandardFamily.EN_ISO_10140
                                       ? Resources.Report_Evaluation1Laboratory
                                       : Resources.Report_Evaluation1) + Resources.Report_Evaluation2;
 
@@ -793,7 +793,7 @@ namespace TordeZo.BuildingAcoustics.Reporting
                         CreateColumn(string.Empty, pageContentWidth)
                     });
 
-                    var evaluation2 = (standardFamily == StandardFamily.EN_ISO_10140_4
+                    var evaluation2 = (standardFamily == StandardFamily.EN_ISO_10140
                                           ? Resources.Report_Evaluation1Laboratory
                                           : Resources.Report_Evaluation1) + Resources.Report_Evaluation2;
 

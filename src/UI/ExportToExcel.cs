@@ -77,7 +77,7 @@ namespace TordeZo.BuildingAcoustics.UI
             rows.Add(row);
             
             // information about the used sizes and geometries
-            if (o.StandardPart == StandardPart.Part1 || o.StandardPart == StandardPart.Part3)
+            if (o.StandardPart == StandardPart.Airborne || o.StandardPart == StandardPart.Facade)
             {
                 row = new Row { RowIndex = (uint)rows.Count + variableForCleaner };
                 row.AppendChild(Clean(Core.Properties.Resources.Header_AreaOfCommonPartition), 1, CellValues.String);
@@ -85,7 +85,7 @@ namespace TordeZo.BuildingAcoustics.UI
                 row.AppendChild(o.AreaUnit, 5, CellValues.String);
                 rows.Add(row);
             }
-            if (o.StandardPart == StandardPart.Part1)
+            if (o.StandardPart == StandardPart.Airborne)
             {
                 row = new Row { RowIndex = (uint)rows.Count + variableForCleaner };
                 row.AppendChild(Clean(Core.Properties.Resources.Header_SourceRoomVolume), 1, CellValues.String);
@@ -100,7 +100,7 @@ namespace TordeZo.BuildingAcoustics.UI
             row.AppendChild(o.VolumeUnit, 5, CellValues.String);
             rows.Add(row);
 
-            if ((o.StandardFamily == StandardFamily.ISO16283 && o.StandardPart == StandardPart.Part3) || (o.StandardFamily == StandardFamily.ISO10140 && o.StandardPart == StandardPart.Part3 && MeasurementMethods.IsLoudspeaker(o.MeasurementMethod)))
+            if ((o.StandardFamily == StandardFamily.EN_ISO_ASTM_16283 && o.StandardPart == StandardPart.Facade) || (o.StandardFamily == StandardFamily.EN_ISO_17497_1 && o.StandardPart == StandardPart.Facade && MeasurementMethods.IsLoudspeaker(o.MeasurementMethod)))
             {
                 row = new Row { RowIndex = (uint)rows.Count + variableForCleaner };
                 row.AppendChild(Clean(Core.Properties.Resources.Header_AngleOfIncidence), 1, CellValues.String);
@@ -124,23 +124,23 @@ namespace TordeZo.BuildingAcoustics.UI
             colIndex++;
             var ratingColumnStart = colIndex + 5;
             row.AppendChild(string.Format(Const.PatternRatingHeader, Resources.Text_Rating, o.ImportLevel == ImportLevel.Normal ? Const.In_ : Const.Out_), colIndex++, CellValues.String);
-            if (o.Settings.Uncertainty && !((o.StandardPart == StandardPart.Part1 || o.StandardPart == StandardPart.Part3) && o.ReceivingRoomVolume < 24.5))
+            if (o.Settings.Uncertainty && !((o.StandardPart == StandardPart.Airborne || o.StandardPart == StandardPart.Facade) && o.ReceivingRoomVolume < 24.5))
                 row.AppendChild(Clean(Properties.Resources.Text_Uncertainty), colIndex++, CellValues.String);
-            if (o.StandardFamily == StandardFamily.ISO717 || o.StandardFamily == StandardFamily.EN16283)
+            if (o.StandardFamily == StandardFamily.BauSchG_DIN_4109 || o.StandardFamily == StandardFamily.EN_ISO_ASTM_16283)
             {
-                var isoPart = Resources.Text_Rating + (o.StandardPart == StandardPart.Part1 ? Const.SoundReductionIndex : o.StandardPart == StandardPart.Part2 ? Const.SoundInsulationIndexGeneral : Const.SoundInsulationIndex);
+                var isoPart = Resources.Text_Rating + (o.StandardPart == StandardPart.Airborne ? Const.SoundReductionIndex : o.StandardPart == StandardPart.Impact ? Const.SoundInsulationIndexGeneral : Const.SoundInsulationIndex);
                 row.AppendChild(isoPart, colIndex++, CellValues.String);
-                if (o.StandardFamily == StandardFamily.EN16283 && o.StandardPart == StandardPart.Part1)
+                if (o.StandardFamily == StandardFamily.EN_ISO_ASTM_16283 && o.StandardPart == StandardPart.Airborne)
                     row.AppendChild(Resources.Text_Rating + Const.SoundInsulationIndexGeneral, colIndex++, CellValues.String);
             }
             if (o.StandardFamily == StandardFamily.EN16042)
             {
                 var enPart = Resources.Text_Rating + Const.SoundReductionImpactIndex;
                 row.AppendChild(enPart, colIndex++, CellValues.String);
-                if (o.StandardPart == StandardPart.Part1 || o.StandardPart == StandardPart.Part3)
+                if (o.StandardPart == StandardPart.Airborne || o.StandardPart == StandardPart.Facade)
                     row.AppendChild(Resources.Text_Rating + Const.SoundReductionImpactIndex0, colIndex++, CellValues.String);
             }
-            if (o.StandardFamily == StandardFamily.EN12354 && o.StandardPart == StandardPart.Part2 && o.SoundSource == SoundSource.Airborne)
+            if (o.StandardFamily == StandardFamily.EN12354 && o.StandardPart == StandardPart.Impact && o.SoundSource == SoundSource.Airborne)
                 row.AppendChild(Resources.Text_Rating + Const.FacadeSoundInstullationIndex, colIndex++, CellValues.String);
             colIndex = ratingColumnStart;
             foreach (var correction in o.RatingCorrections)
@@ -262,7 +262,7 @@ namespace TordeZo.BuildingAcoustics.UI
 
                 c++;
                 
-                if (v.Settings.Uncertainty && !((v.StandardPart == StandardPart.Part1 || v.StandardPart == StandardPart.Part3) && v.ReceivingRoomVolume < 24.5))
+                if (v.Settings.Uncertainty && !((v.StandardPart == StandardPart.Airborne || v.StandardPart == StandardPart.Facade) && v.ReceivingRoomVolume < 24.5))
                     AppendRow(row, Standards.ToUncertaintyCorrectionValue(v.StandardFamily, v.StandardPart), c++);
 
                 if (!string.IsNullOrEmpty(v.SecondRatingValue))
