@@ -196,7 +196,7 @@ namespace TordeZo.BuildingAcoustics
             // This assumes MainWindow is already set. An error raised before the main window
             // exists would reach this line with no window to use.
             TaskDialog.Show(Current.MainWindow, Current.MainWindow.Title,
-                Properties.Resources.Text_CriticalError, string.Empty, exception.Message,
+                BuildingAcoustics.Properties.Resources.Text_CriticalError, string.Empty, exception.Message,
                 MessageBoxButton.OK, MessageBoxResult.OK, CustomDialogIcons.Stop);
             Trace.WriteLine(exception.Message, nameof(App));
             // Marking the exception handled keeps the application running after the dialog closes

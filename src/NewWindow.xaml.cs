@@ -90,7 +90,7 @@ namespace TordeZo.BuildingAcoustics
 				applicationSettings.ImpactBB93ResultEnabledList.All((ResultEnabled x) => !x.IsEnabled) ||
 				applicationSettings.FacadeNen5077ResultEnabledList.All((ResultEnabled x) => !x.IsEnabled))
 			{
-				TaskDialog.Show(Resources.Text_Error, Resources.Text_AtLeastOneResultShouldBeSelected, string.Empty, MessageBoxButton.OK, MessageBoxResult.OK, CustomDialogIcons.Stop);
+				TaskDialog.Show(Properties.Resources.Text_Error, Properties.Resources.Text_AtLeastOneResultShouldBeSelected, string.Empty, MessageBoxButton.OK, MessageBoxResult.OK, CustomDialogIcons.Stop);
 				TabControl.SelectedIndex = 0;
 				return;
 			}
@@ -139,13 +139,13 @@ namespace TordeZo.BuildingAcoustics
 					// exception's message.
 					if (item.Nickname == string.Empty)
 					{
-						throw new ArgumentException(string.Format(Resources.Text_Mapping_CannotBeEmpty, item.Description));
+						throw new ArgumentException(string.Format(Properties.Resources.Text_Mapping_CannotBeEmpty, item.Description));
 					}
 					// The listed characters cannot appear in file names. The underscore is
 					// rejected as well.
 					if (item.Nickname.IndexOfAny(Cat) != -1)
 					{
-						throw new ArgumentException(string.Format(Resources.Text_Mapping_SpecialCharacters, item.Description));
+						throw new ArgumentException(string.Format(Properties.Resources.Text_Mapping_SpecialCharacters, item.Description));
 					}
 				}
 				// Checks every pair once, ignoring case, so "Wall" and "wall" count as the same
@@ -156,14 +156,14 @@ namespace TordeZo.BuildingAcoustics
 					{
 						if (list[i].Nickname.Equals(list[j].Nickname, StringComparison.OrdinalIgnoreCase))
 						{
-							throw new ArgumentException(string.Format(Resources.Text_Mapping_CannotHaveTheSameMapping, list[i].Description, list[j].Description));
+							throw new ArgumentException(string.Format(Properties.Resources.Text_Mapping_CannotHaveTheSameMapping, list[i].Description, list[j].Description));
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				TaskDialog.Show(Resources.Text_Error, ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxResult.OK, CustomDialogIcons.Stop);
+				TaskDialog.Show(Properties.Resources.Text_Error, ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxResult.OK, CustomDialogIcons.Stop);
 				TabControl.SelectedIndex = 1;
 				return false;
 			}
@@ -267,7 +267,7 @@ namespace TordeZo.BuildingAcoustics
 				return;
 			}
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
-			saveFileDialog.Filter = Resources.Filter_TextDocuments + "|*.txt";
+			saveFileDialog.Filter = Properties.Resources.Filter_TextDocuments + "|*.txt";
 			saveFileDialog.FilterIndex = 1;
 			saveFileDialog.FileName = "Mapping.txt";
 			saveFileDialog.OverwritePrompt = true;

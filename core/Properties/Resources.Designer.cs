@@ -303,7 +303,7 @@ namespace TordeZo.BuildingAcoustics.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Frequency f .
+        ///   Looks up a localized string similar to f / .
         /// </summary>
         public static string Report_FrequencyF {
             get {
@@ -339,7 +339,7 @@ namespace TordeZo.BuildingAcoustics.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to \n.
+        ///   Looks up a localized string similar to  .
         /// </summary>
         public static string Report_NewLine {
             get {
@@ -357,7 +357,7 @@ namespace TordeZo.BuildingAcoustics.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to one-third octave.
+        ///   Looks up a localized string similar to 1/3 octave.
         /// </summary>
         public static string Report_OneThirdOctave {
             get {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using TordeZo.BuildingAcoustics.Core.Mvvm;
 
@@ -191,8 +192,20 @@ namespace TordeZo.BuildingAcoustics.Core
             if (string.IsNullOrEmpty(text)) return null;
             try
             {
+                ApplicationSettings settings;
                 using (var reader = new StringReader(text))
-                    return (ApplicationSettings)Serializer.Deserialize(reader);
+                    settings = (ApplicationSettings)Serializer.Deserialize(reader);
+                // The serializer creates empty lists for missing elements; a list missing from an
+                // older string must come back null so that the callers fill in its defaults.
+                var root = XDocument.Parse(text).Root;
+                foreach (var property in typeof(ApplicationSettings).GetProperties()
+                    .Where(x => x.PropertyType.IsGenericType && root.Element(x.Name) == null))
+                    property.SetValue(settings, null);
+                return settings;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return null;
             }
             catch (System.InvalidOperationException)
             {

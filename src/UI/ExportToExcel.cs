@@ -237,10 +237,10 @@ namespace TordeZo.BuildingAcoustics.UI
             var title = Const.SubstitutePlaceholder(m.Name, v.MeasurementMethod, v.AngleOfIncidence); // #18265 the coupling dependent name of reference sample
             row.AppendChild(title, c++, CellValues.String);
             
-            row.AppendChild(Groups.Unit(m.Block.Group), c++, CellValues.String);
+            row.AppendChild(Core.Groups.Unit(m.Block.Group), c++, CellValues.String);
 
-            var groupRounding = Groups.Rounding(m.Block.Group);
-            var groupFormat = Groups.Format(m.Block.Group); // #18066 #18046 #17508 convert to strings which Excel can understand as floatiung point numbers
+            var groupRounding = Core.Groups.Rounding(m.Block.Group);
+            var groupFormat = Core.Groups.Format(m.Block.Group); // #18066 #18046 #17508 convert to strings which Excel can understand as floatiung point numbers
             
             for (int f = 0; f < v.MaxFrequencyIndex; f++)
                 AppendRow(row, m.Data[f], Partition.Round(m.Data[f], groupRounding).ToString(groupFormat, CultureInfo.InvariantCulture), c++);
@@ -250,7 +250,7 @@ namespace TordeZo.BuildingAcoustics.UI
                 c++;
                 var ratingValueColumn = c + 5;
 
-                if (m.Block.Group == Group.yBGroup) c++;
+                if (m.Block.Group == Core.Group.yBGroup) c++;
 
                 if (!string.IsNullOrEmpty(v.RatingValue))
                 {
