@@ -47,8 +47,14 @@ namespace TordeZo.BuildingAcoustics.Core
         public DateTime EndDateTime { get; set; }
         public string Rt60Method { get; set; }
 
-        /// <summary>Group and position the measurement is assigned to; null when it has none.</summary>
-        public Block Block { get; set; }
+        /// <summary>
+        /// The block of a measurement that is assigned to none. It is not null because the program
+        /// reads Block.Group of every selected measurement; its position -1 matches no block.
+        /// </summary>
+        public static readonly Block NoBlock = new Block(Group.BackgroundAirborneSourceRoom, -1);
+
+        /// <summary>Group and position the measurement is assigned to; NoBlock when it has none.</summary>
+        public Block Block { get; set; } = NoBlock;
 
         /// <summary>Values of the 21 bands 50 Hz to 5 kHz (NaN = no value); null for an empty calculation.</summary>
         public double[] Data { get; set; }
