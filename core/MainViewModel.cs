@@ -39,6 +39,12 @@ namespace TordeZo.BuildingAcoustics.Core
         {
             Settings = new ProjectSettings { Mapping = Mapping.CreateDefault() };
             ChangeMeasurementsSelection(selection);
+            // Switching a measurement on or off is an edit of the project.
+            Measurements.CollectionChanged += (sender, e) =>
+            {
+                foreach (var m in e.NewItems?.OfType<Measurement>() ?? Enumerable.Empty<Measurement>())
+                    m.PropertyChanged += (o, args) => HasChanged = true;
+            };
         }
 
         public string Client
@@ -240,7 +246,6 @@ namespace TordeZo.BuildingAcoustics.Core
             AngleOfIncidence = 0;
             Measurements.Clear();
             UpdateSettings(settings, standardPart, soundSource, testArrangement, measurementMethod);
-            View = MainView.Measurements;
             HasChanged = false;
         }
 
