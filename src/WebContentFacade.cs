@@ -18,7 +18,7 @@ namespace TordeZo.BuildingAcoustics
         /// </summary>
         private static async Task<WebFile> TryLoadWebFile(string productName, string version)
         {
-            var str = "https://updates.example/webFiles/meta/";
+            var str = Properties.Settings.Default.UpdateBaseAddress;
             var url = str + "dataFile.txt";
             try
             {

@@ -175,5 +175,17 @@ namespace TordeZo.BuildingAcoustics.Properties {
                 this["MeasurementMethod"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/webFiles/meta/")]
+        public string UpdateBaseAddress {
+            get {
+                return ((string)(this["UpdateBaseAddress"]));
+            }
+            set {
+                this["UpdateBaseAddress"] = value;
+            }
+        }
     }
 }
