@@ -203,5 +203,13 @@ namespace TordeZo.BuildingAcoustics
             // instead of terminating.
             e.Handled = true;
         }
+
+        /// <summary>
+        /// The link of the GetLicenseDataContext template in App.xaml.
+        /// </summary>
+        private void GetLicenseLink_Click(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkContentElement)?.DataContext as GetLicenseDataContext)?.LinkClick();
+        }
     }
 }

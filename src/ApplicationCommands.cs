@@ -19,6 +19,7 @@ namespace TordeZo.BuildingAcoustics {
         public static RoutedUICommand ZoomAllOut { get; private set; }
         public static RoutedUICommand CopyValues { get; private set; }
         public static RoutedUICommand Connect { get; private set; }
+        public static RoutedUICommand Exit { get; private set; }
 
         /// <summary>
         /// Each command's text is a localized resource, and its name is derived from that text.
@@ -40,6 +41,7 @@ namespace TordeZo.BuildingAcoustics {
             ZoomAllOut = new RoutedUICommand(Resources.Text_ZoomAllOut, Resources.Text_ZoomAllOut + "Command", typeof(ApplicationCommands));
             CopyValues = new RoutedUICommand(Resources.Text_CopyValues, Resources.Text_CopyValues + "Command", typeof(ApplicationCommands));
             Connect = new RoutedUICommand(Resources.Text_Connecttoassociateddevice, Resources.Text_Connecttoassociateddevice + "Command", typeof(ApplicationCommands));
+            Exit = new RoutedUICommand(Resources.Command_Exit, Resources.Command_Exit + "Command", typeof(ApplicationCommands));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace TordeZo.BuildingAcoustics {
                     IXpsPrintJobStream internalStream;
                     // A negative HRESULT means the job was not started, and the result stays
                     // false.
-                    if (PrintDocumentPackageTargetFactory.StartXpsPrintJob(jobName, printDocumentName, null, System.IntPtr.Zero, jobDoneEvent.SafeWaitHandle, null, 0, out job, out stream, out internalStream) >= 0) {
+                    if (XpsPrinting.XpsPrintNativeMethods.StartXpsPrintJob(jobName, printDocumentName, null, System.IntPtr.Zero, jobDoneEvent.SafeWaitHandle, null, 0, out job, out stream, out internalStream) >= 0) {
                         // Write the PrintTicket out
                         byte[] data = printTicket.GetXmlStream().ToArray();
                         // The ticket stream must be written and closed before the document stream.

@@ -46,6 +46,12 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string BQJCL {
+            get {
+                return ResourceManager.GetString("BQJCL", resourceCulture);
+            }
+        }
+        
         public static string Command_About {
             get {
                 return ResourceManager.GetString("Command_About", resourceCulture);
@@ -520,6 +526,18 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string FVVYH {
+            get {
+                return ResourceManager.GetString("FVVYH", resourceCulture);
+            }
+        }
+        
+        public static string fwSignature {
+            get {
+                return ResourceManager.GetString("fwSignature", resourceCulture);
+            }
+        }
+        
         public static string License_CheckForUpdate {
             get {
                 return ResourceManager.GetString("License_CheckForUpdate", resourceCulture);
@@ -772,6 +790,12 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string Text_ChangeView {
+            get {
+                return ResourceManager.GetString("Text_ChangeView", resourceCulture);
+            }
+        }
+        
         public static string Text_ChangingTheUiLanguage {
             get {
                 return ResourceManager.GetString("Text_ChangingTheUiLanguage", resourceCulture);
@@ -802,6 +826,12 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string Text_ClearSelection {
+            get {
+                return ResourceManager.GetString("Text_ClearSelection", resourceCulture);
+            }
+        }
+        
         public static string Text_Close {
             get {
                 return ResourceManager.GetString("Text_Close", resourceCulture);
@@ -814,9 +844,21 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string Text_Connecttoassociateddevice {
+            get {
+                return ResourceManager.GetString("Text_Connecttoassociateddevice", resourceCulture);
+            }
+        }
+        
         public static string Text_CopyrightWarning {
             get {
                 return ResourceManager.GetString("Text_CopyrightWarning", resourceCulture);
+            }
+        }
+        
+        public static string Text_CopyValues {
+            get {
+                return ResourceManager.GetString("Text_CopyValues", resourceCulture);
             }
         }
         
@@ -922,9 +964,21 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string Text_ExportToExcel {
+            get {
+                return ResourceManager.GetString("Text_ExportToExcel", resourceCulture);
+            }
+        }
+        
         public static string Text_Firmware {
             get {
                 return ResourceManager.GetString("Text_Firmware", resourceCulture);
+            }
+        }
+        
+        public static string Text_Frameworkversion {
+            get {
+                return ResourceManager.GetString("Text_Frameworkversion", resourceCulture);
             }
         }
         
@@ -1540,9 +1594,39 @@ namespace TordeZo.BuildingAcoustics.Properties {
             }
         }
         
+        public static string Text_ZoomAllOut {
+            get {
+                return ResourceManager.GetString("Text_ZoomAllOut", resourceCulture);
+            }
+        }
+        
         public static string Url_GetLicense {
             get {
                 return ResourceManager.GetString("Url_GetLicense", resourceCulture);
+            }
+        }
+        
+        public static string Url_Http_Help {
+            get {
+                return ResourceManager.GetString("Url_Http_Help", resourceCulture);
+            }
+        }
+        
+        public static string Url_Http_Ntitool {
+            get {
+                return ResourceManager.GetString("Url_Http_Ntitool", resourceCulture);
+            }
+        }
+        
+        public static string VNDCK {
+            get {
+                return ResourceManager.GetString("VNDCK", resourceCulture);
+            }
+        }
+        
+        public static string YWXCJ {
+            get {
+                return ResourceManager.GetString("YWXCJ", resourceCulture);
             }
         }
     }

@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace TordeZo.BuildingAcoustics.UI
+{
+    /// <summary>
+    /// Formats a rating term without decimals in the given culture; NaN (no value) gives an
+    /// empty text.
+    /// </summary>
+    public class DoubleNoDecimalValueConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is double d && !double.IsNaN(d) ? d.ToString("F0", culture) : string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
