@@ -114,6 +114,15 @@ namespace TordeZo.BuildingAcoustics.Core.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The file is not a measurement report..
+        /// </summary>
+        public static string Error_Parser_NoReport {
+            get {
+                return ResourceManager.GetString("Error_Parser_NoReport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to .sir.
         /// </summary>
         public static string File_Extension {
