@@ -9,11 +9,13 @@ namespace TordeZo.BuildingAcoustics.Tests
 {
     public class ParserTests
     {
+        private const string FileName = "B_0001_l.txt";
+
         private const string Bands = "Band [Hz]\t40\t50\t63\t80\t100\t125\t160\t200\t250\t315\t400\t500\t630\t800\t1000\t1250\t1600\t2000\t2500\t3150\t4000\t5000\t6300";
 
         private static Parser Parse(string text)
         {
-            var parser = new Parser("S_1_RTA_s.txt", Mapping.CreateDefault(), ImportLevel.Normal);
+            var parser = new Parser(FileName, Mapping.CreateDefault(), ImportLevel.Normal);
             using (var reader = new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(text))))
             {
                 parser.Parse(reader);
@@ -27,7 +29,7 @@ namespace TordeZo.BuildingAcoustics.Tests
         }
 
         [Fact]
-        public void ReportGivesHeaderAndOneMeasurementPerRow()
+        public void ReportIsParsedAndAdded()
         {
             var parser = Parse("XL2 Sound Level Meter\n# Hardware Configuration\n\tDevice Info:\tXL2, SNo. A2A-12345-E0, FW3.01\n" +
                                "# Time\n\tStart:\t2014-01-15, 10:20:30\n\tEnd:\t2014-01-15, 10:20:40\n" +
@@ -53,6 +55,14 @@ namespace TordeZo.BuildingAcoustics.Tests
             Assert.True(rt60.IsRt60);
             Assert.Equal(0.41, rt60.Data[0]);
             Assert.True(double.IsNaN(rt60.Data[2]));
+
+            // Added as the import adds them once the licence is checked.
+            var model = new MainViewModel();
+            foreach (var pm in parser.ParsedMeasurementList)
+                model.AddMeasurement(FileName + pm.Location, pm);
+            Assert.Equal(new[] { "B_0001_l.txt LZeq", "B_0001_l.txt T20" }, model.Measurements.Select(x => x.Filename));
+            Assert.All(model.Measurements, x => Assert.Equal(Group.NoiseDevice, x.Block.Group));
+            Assert.Equal(61.5, model.Measurements[0].Data[20]);
         }
 
         [Fact]
