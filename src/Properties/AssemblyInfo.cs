@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Windows;
 
 [assembly: AssemblyTitle("Sound Insulation Reporter")]
 [assembly: AssemblyDescription("Sound insulation measurements, calculation and reports")]
@@ -9,5 +8,4 @@ using System.Windows;
 [assembly: AssemblyCopyright("© 2020 - Example Instruments")]
 [assembly: AssemblyVersion("1.23.0.0")]
 [assembly: AssemblyFileVersion("1.23.0.0")]
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: InternalsVisibleTo("TordeZo.BuildingAcoustics.Tests")]
