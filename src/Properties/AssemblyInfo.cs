@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Windows;
 
 [assembly: AssemblyTitle("Sound Insulation Reporter")]
 [assembly: AssemblyDescription("Sound insulation measurements, calculation and reports")]
@@ -8,4 +9,5 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyCopyright("© 2020 - Example Instruments")]
 [assembly: AssemblyVersion("1.23.0.0")]
 [assembly: AssemblyFileVersion("1.23.0.0")]
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: InternalsVisibleTo("TordeZo.BuildingAcoustics.Tests")]
