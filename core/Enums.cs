@@ -82,7 +82,8 @@ namespace TordeZo.BuildingAcoustics.Core
     /// <summary>Evaluation range of the reverberation time.</summary>
     public enum Rt60Method
     {
-        RtGraph_T20 = 0
+        RtGraph_T20 = 0,
+        RtGraph_T30 = 1
     }
 
     /// <summary>Input range of the meter; ToString() is sent to the meter.</summary>

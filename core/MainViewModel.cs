@@ -189,11 +189,15 @@ namespace TordeZo.BuildingAcoustics.Core
 
         // Result page state: the selected result and what is shown of it.
 
-        /// <summary>The selected item of Results.</summary>
+        /// <summary>The selected item of Results; setting it shows that result's page state and chart.</summary>
         public object ResultsSelection
         {
             get { return this.resultsSelection; }
-            set { this.SetProperty(ref this.resultsSelection, value); }
+            set
+            {
+                this.SetProperty(ref this.resultsSelection, value);
+                ShowResult();
+            }
         }
 
         /// <summary>The chart of the selected result; the same model as ResultPlotModel.</summary>
