@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using TordeZo.BuildingAcoustics.Core;
+using TordeZo.BuildingAcoustics.Core.Data;
 using Xunit;
 
 namespace TordeZo.BuildingAcoustics.Tests
@@ -81,11 +82,12 @@ namespace TordeZo.BuildingAcoustics.Tests
             // A = 0.16·50/1 = 8: X + 2.03 → X + 2.0, the reference curve; −2 dB: 32.0: L′n,w = 58.
             Func<int, double> x = i => i < 3 ? 60 : i > 18 ? 40 - 2 * (i - 18) : Impact[i - 3] - 2;
             var model = Project(StandardPart.Impact, MeasurementMethod.FieldLong, 50);
+            model.Settings.Uncertainty = true;
             Add(model, "L2_1_a", i => x(i) + 3);
             Add(model, "T_b", i => 1);
             Select(model, Group.Impact);
 
-            Assert.Equal("L'_nT,w (C_I) = 56 (-1) dB", model.RatingValue);
+            Assert.Equal("L'_nT,w (C_I) = 56 (-1) dB, u = 1.5 dB", model.RatingValue);
             Assert.Equal("L'_n,w = 58 dB", model.SecondRatingValue);
             Assert.Equal(0, model.RatingCorrections[1].Value);
         }
@@ -113,7 +115,9 @@ namespace TordeZo.BuildingAcoustics.Tests
         {
             // 20 m³ < 24.5: 50–80 Hz take 10 lg[(2·10^(66/10) + 10^(60/10))/3] = 64.75 dB, the
             // highest corner level (66) with the default average (60); 100 Hz stays 60.
+            // No uncertainty for airborne sound in a room this small.
             var model = Project(StandardPart.Airborne, MeasurementMethod.FieldLong, 20);
+            model.Settings.Uncertainty = true;
             Add(model, "L1_1_a", i => 100);
             Add(model, "L2_1_b", i => 60);
             Add(model, "L2Corner_1_c", i => 66);
@@ -123,6 +127,22 @@ namespace TordeZo.BuildingAcoustics.Tests
 
             Assert.Equal(100 - 64.753, model.DataTable[2].Value, 3);
             Assert.Equal(40, model.DataTable[3].Value, 3);
+            Assert.EndsWith(") dB", model.RatingValue);
+        }
+
+        [Fact]
+        public void MicrophoneCorrectionOfTheMicrophoneIsAdded()
+        {
+            var model = Project(StandardPart.Impact, MeasurementMethod.FieldLong, 50);
+            model.MicrophoneCorrectionList.Add(new DataMicrophoneCorrection { Type = "M2230", SerialNumber = "9", Data = new double[21] });
+            model.MicrophoneCorrectionList.Add(new DataMicrophoneCorrection
+            {
+                Type = "M2230", SerialNumber = "5011", Data = Enumerable.Repeat(1.5, 21).ToArray()
+            });
+            Add(model, "L2_1_a", i => 60);
+            Add(model, "T_b", i => 0.5);
+
+            Assert.Equal(61.5, Select(model, Group.Impact).DataTable[10].Value, 3);
         }
 
         [Fact]
