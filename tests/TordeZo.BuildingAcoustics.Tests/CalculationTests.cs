@@ -111,6 +111,25 @@ namespace TordeZo.BuildingAcoustics.Tests
         }
 
         [Fact]
+        public void OctaveSoundReductionIndexSumsTheBandLevels()
+        {
+            // Octave levels are energy sums of their three bands: L1 = 100 + 4.77, L2 at 500 Hz
+            // 10 lg(10^4.8 + 10^4.5 + 10^4.2) = 50.44, elsewhere 48 + 4.77. S = A = 16 m², so
+            // R′ = D: 54.33 at 500 Hz, 52 elsewhere. ISO 717-1 octaves (36, 45, 52, 55, 56): the
+            // curve +1 gives 4 + 5 = 9 dB of deviations, +2 gives 11 > 10: R′w = 53.
+            var model = Project(StandardPart.Airborne, MeasurementMethod.FieldLong, 50, Group.ApparentSoundReductionIndexOctave);
+            model.AreaOfCommonPartition = 16;
+            Add(model, "L1_1_a", i => 100);
+            Add(model, "L2_1_b", i => i >= 9 && i <= 11 ? 48 - 3 * (i - 9) : 48);
+            Add(model, "T_c", i => 0.5);
+            Select(model, Group.ApparentSoundReductionIndexOctave);
+
+            Assert.Equal(54.335, model.DataTable[10].Value, 3);
+            Assert.True(double.IsNaN(model.DataTable[9].Value));
+            Assert.StartsWith("R'_w (C;C_tr) = 53 ", model.RatingValue);
+        }
+
+        [Fact]
         public void CornerPositionsOfASmallRoomRaiseTheLowBands()
         {
             // 20 m³ < 24.5: 50–80 Hz take 10 lg[(2·10^(66/10) + 10^(60/10))/3] = 64.75 dB, the
