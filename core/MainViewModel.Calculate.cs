@@ -86,7 +86,7 @@ namespace TordeZo.BuildingAcoustics.Core
 
             var values = shown.SelectMany(m => m.Data).Where(v => !double.IsNaN(v) && !double.IsInfinity(v)).ToList();
             var axis = ResultPlotModel.Axes[1];
-            axis.Title = result == null ? null : result.BlockName + " " + AxesSettings.VerticalValueLabel;
+            axis.Title = result == null ? null : result.BlockName + " / " + AxesSettings.VerticalValueLabel;
             if (values.Count > 0)
             {
                 axis.Minimum = axis.AbsoluteMinimum = Math.Floor((values.Min() - 5) / 10) * 10;
@@ -102,7 +102,7 @@ namespace TordeZo.BuildingAcoustics.Core
             if (AddAxes(CalculationsPlotModel))
                 CalculationsPlotModel.Axes.Add(new LinearAxis
                 {
-                    Position = AxisPosition.Right, Key = TimeAxisKey, Title = Groups.ResultsTitles[Group.Rt60] + " [s]"
+                    Position = AxisPosition.Right, Key = TimeAxisKey, Title = "T / " + Groups.Unit(Group.Rt60)
                 });
 
             CalculationsPlotModel.Series.Clear();

@@ -184,7 +184,7 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
             var rated = !double.IsNaN(rating.Value);
             var state = new ResultState
             {
-                VerticalValueLabel = "[" + Groups.Unit(group) + "]",
+                VerticalValueLabel = Groups.Unit(group),
                 DataTableNote = quantity.Flags != null ? LimitedNote : null,
                 DataTable = Enumerable.Range(0, Spectra.Count).Select(i => new DataTableRow
                 {
