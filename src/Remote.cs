@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using TordeZo.BuildingAcoustics.Core;
 using TordeZo.BuildingAcoustics.Core.Data;
 using TordeZo.BuildingAcoustics.Properties;
+using UJ;
 
 namespace TordeZo.BuildingAcoustics
 {
@@ -399,7 +400,7 @@ namespace TordeZo.BuildingAcoustics
                 // Calculate start/stop
                 var now = DateTime.Now;
                 double duration = timer;
-                var timeLeft = await port.GetRoomLevelTime();
+                var timeLeft = await port.QueryElapsedTimeAsync();
                 var elapsedTime = duration - timeLeft;
 
                 Trace.WriteLine(string.Empty);

@@ -113,7 +113,7 @@ namespace TordeZo.BuildingAcoustics
       _measurementLength = 15;
       _rt60MeasurementLength = 3;
       _remote = new Remote();
-      _remote.BlockParsed += ParsedMeasuerementAvailable;
+      _remote.NoiseRun += ParsedMeasuerementAvailable;
     }
 
 
@@ -260,7 +260,7 @@ namespace TordeZo.BuildingAcoustics
 
     public void Scan()
     {
-      DeviceList = Remote.Scan(MicrophoneCorrectionList);
+      DeviceList = Remote.Xl2GetDevices(MicrophoneCorrectionList);
       FixAssignedDevices();
       if(DeviceList != null) foreach(var x in DeviceList) x.PropertyChanged += DeviceList_PropertyChanged;
       OnPropertyChanged(MethodBase.GetCurrentMethod().Name);
@@ -268,7 +268,7 @@ namespace TordeZo.BuildingAcoustics
 
       if(DeviceList == null) return;
       // Only meters still in the checking state are handed to the lock manager.
-      LockManager.LockDevices(DeviceList.Where(x => x.Checking).ToList());
+      Xl2Control.MainControl.ProcessXl2CheckLicenseResult(DeviceList.Where(x => x.Checking).ToList());
     }
 
     public async Task ScanPa3()
@@ -401,7 +401,7 @@ namespace TordeZo.BuildingAcoustics
       }
      }
 
-    internal async Task<List<ParsedMeasurement>> Measure()
+    internal async Task<List<ParsedMeasurement>> ExecuteAsync()
     {
       // Precondition: a measurement type is selected; with no selection this throws. The first
       // block drives device choice and amplifier handling, and the second block exists only for
@@ -420,7 +420,7 @@ namespace TordeZo.BuildingAcoustics
         }
       }
 
-      _remote.InitializeInstrument();
+      _remote.NewCancellationTokenSource();
 
       // The amplifier is unmuted only for airborne level steps. Background, corner and
       // reverberation steps and all impact work run with it left alone, and the same condition
@@ -440,9 +440,9 @@ namespace TordeZo.BuildingAcoustics
       }
       else if(UsePa3Amplifier && primaryBlock.Group == Group.Rt60)
       {
-        // With the amplifier in use, a reverberation step has the meter generate the excitation
-        // signal, scaled to the reverberation length, instead of switching the amplifier.
-        _remote.CalculateGenerationFullScale(Rt60MeasurementLength);
+        // With the amplifier in use, a reverberation step switches the amplifier on and off every
+        // reverberation length in seconds until Stop ends it.
+        _remote.MutingMode(Rt60MeasurementLength);
       }
 
       // This local hides the DeviceList property for the rest of the method. It holds only the
@@ -493,8 +493,8 @@ namespace TordeZo.BuildingAcoustics
         // This first pass runs one measurement per meter at the same time. Any error stops all
         // meters and returns that pass's results, so the second pass never starts.
         var resultList = (await Task.WhenAll(primaryBlock.Group == Group.Rt60
-        ? DeviceList.Select(x => _remote.NewFwMeasureReverberationTime(x, Rt60InputRange.ToString(), Rt60Method))
-        : DeviceList.Select(x => _remote.NewFwMeasureLevel(x, MeasurementLength)))).ToList();
+        ? DeviceList.Select(x => _remote.Xl2RapidMeasurementAsync(x, Rt60InputRange.ToString(), Rt60Method))
+        : DeviceList.Select(x => _remote.Xl2RoomLevelAsync(x, MeasurementLength)))).ToList();
 
         if (resultList.Any(x => x.Error != null))
         {
@@ -511,7 +511,7 @@ namespace TordeZo.BuildingAcoustics
       switch (primaryBlock.Group)
       {
         case Group.NoiseDevice:
-        case Group.CornerNoiseDevice: resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength, true, ImportLevel.Off) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength, false, ImportLevel.Off, false)).ToList(); break;
+        case Group.CornerNoiseDevice: resultTasks = ReceivingList.Select(x => _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, NewFwMeasurement, ImportLevel.Off)).ToList(); break;
         case Group.BackgroundAirborneSourceRoom:
         case Group.BackgroundAirborneReceivingRoom:
           // Fast import applies to both rooms, and interpolated import applies only outside the
@@ -520,18 +520,18 @@ namespace TordeZo.BuildingAcoustics
           // Source room tasks are listed before receiving room tasks, and the secondary block
           // names the receiving files. The results keep that order because WhenAll preserves task
           // order.
-          if(StandardPart == StandardPart.Impact && StandardFamily != StandardFamily.Schallschutzklassen_DIN_EN_717_1_Micro || !Simultaneous) resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength, true, level) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength, false, level)).ToList(); 
-          else resultTasks = SourceList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength, true, level) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength, false, level)).Union(
-            ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength, true, level) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(secondaryBlock), MeasurementLength, false, level))).ToList(); break;
+          if(StandardPart == StandardPart.Impact && StandardFamily != StandardFamily.Schallschutzklassen_DIN_EN_717_1_Micro || !Simultaneous) resultTasks = ReceivingList.Select(x => _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, NewFwMeasurement, level)).ToList(); 
+          else resultTasks = SourceList.Select(x => _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, NewFwMeasurement, level)).Union(
+            ReceivingList.Select(x => _remote.Xl2NoiseRunAsync(x, GetMeasurementName(secondaryBlock), MeasurementLength, NewFwMeasurement, level))).ToList(); break;
         case Group.CornerAirborneSourceRoom:
         case Group.CornerAirborneReceivingRoom:
-          if (StandardPart == StandardPart.Impact && StandardFamily != StandardFamily.Schallschutzklassen_DIN_EN_717_1_Micro || !Simultaneous) resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength)).ToList();
-          else if (secondaryBlock != null) resultTasks = SourceList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength)).Union(
-            ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(secondaryBlock), MeasurementLength))).ToList(); 
-          else if (primaryBlock.Group == Group.CornerAirborneSourceRoom) resultTasks = SourceList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength)).ToList();
-          else resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureLevel(x, MeasurementLength) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), MeasurementLength)).ToList();
+          if (StandardPart == StandardPart.Impact && StandardFamily != StandardFamily.Schallschutzklassen_DIN_EN_717_1_Micro || !Simultaneous) resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.Xl2RoomLevelAsync(x, MeasurementLength) : _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, false, ImportLevel.Off)).ToList();
+          else if (secondaryBlock != null) resultTasks = SourceList.Select(x => NewFwMeasurement ? _remote.Xl2RoomLevelAsync(x, MeasurementLength) : _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, false, ImportLevel.Off)).Union(
+            ReceivingList.Select(x => NewFwMeasurement ? _remote.Xl2RoomLevelAsync(x, MeasurementLength) : _remote.Xl2NoiseRunAsync(x, GetMeasurementName(secondaryBlock), MeasurementLength, false, ImportLevel.Off))).ToList(); 
+          else if (primaryBlock.Group == Group.CornerAirborneSourceRoom) resultTasks = SourceList.Select(x => NewFwMeasurement ? _remote.Xl2RoomLevelAsync(x, MeasurementLength) : _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, false, ImportLevel.Off)).ToList();
+          else resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.Xl2RoomLevelAsync(x, MeasurementLength) : _remote.Xl2NoiseRunAsync(x, GetMeasurementName(primaryBlock), MeasurementLength, false, ImportLevel.Off)).ToList();
           break;
-        case Group.Rt60: resultTasks = ReceivingList.Select(x => NewFwMeasurement ? _remote.NewFwMeasureReverberationTime(x, GetMeasurementName(primaryBlock), Rt60InputRange.ToString(), Rt60Method) : _remote.TakeStandardImportMeasurement(x, GetMeasurementName(primaryBlock), Rt60MeasurementLength, import: false)).ToList(); break;
+        case Group.Rt60: resultTasks = ReceivingList.Select(x => _remote.Xl2RapidMeasurementAsync(x, GetMeasurementName(primaryBlock), NewFwMeasurement, Rt60InputRange.ToString(), Rt60Method)).ToList(); break;
       }
 
       // All meters measure at the same time, and the amplifier is muted only after the slowest one
@@ -555,6 +555,11 @@ namespace TordeZo.BuildingAcoustics
       return results;
     }
 
+    // The infixes GetMeasurementName writes; the main view reads the counter back after them and
+    // one separator character, which is the first digit of the four.
+    public const string BliptoneLocalFileName = "NR";
+    public const string BliptoneSmsFileName = "RT";
+
     private string GetMeasurementName(Block block)
     {
       var suffix = block.ToFilePrefix(_mapping);
@@ -571,10 +576,10 @@ namespace TordeZo.BuildingAcoustics
     {
       _remote.Stop();
     }
-    internal event EventHandler<ParsedMeasurement> MeasurementAvailable;
+    internal event EventHandler<ParsedMeasurement> AddAdditionalMeasurement;
     private void ParsedMeasuerementAvailable(object sender, ParsedMeasurement e)
     {
-      MeasurementAvailable?.Invoke(this, e);
+      AddAdditionalMeasurement?.Invoke(this, e);
     }
   }
 }

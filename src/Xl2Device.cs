@@ -35,8 +35,8 @@ namespace TordeZo.BuildingAcoustics
 
         public string DeviceSN { get { return _deviceSerialNumber; } }
         public string FwVer { get { return _firmwareVersion; } }
-        internal string AnCal { get { return _analyzerCalibrationDate; } }
-        internal string McCal { get { return _micCalibrationDate; } }
+        internal string GetMicType() { return _analyzerCalibrationDate; }
+        internal string GetMicSN() { return _micCalibrationDate; }
         public bool MicCorrection { get { return _micCorrection; } }
         public string MicInfo { get { return _micInfo; } }
         private readonly string _micInfo;
@@ -157,9 +157,9 @@ namespace TordeZo.BuildingAcoustics
             _micCalibrationDate = mcCal;
             // With no analyzer calibration the mic info shows the no-ASD text, even if a mic
             // calibration is present.
-            _micInfo = String.IsNullOrEmpty(AnCal)
+            _micInfo = String.IsNullOrEmpty(GetMicType())
                 ? Resources.Text_NoAsd
-                : AnCal + (String.IsNullOrEmpty(McCal) ? String.Empty : "; " + McCal);
+                : GetMicType() + (String.IsNullOrEmpty(GetMicSN()) ? String.Empty : "; " + GetMicSN());
             _micCorrection = micCorrection;
             _licenses = licenses;
             _portName = portName;

@@ -15,14 +15,14 @@ namespace UJ
     internal static class Xl2SerialCommands
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void WriteCommand(this SerialPort port, string command)
+        internal static void WriteToPort(this SerialPort port, string command)
         {
             Trace.WriteLine(port.PortName + mY.Qd.QZf(6666) + command);
             port.WriteLine(command);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadResponse(this SerialPort port)
+        internal static string ReadFromPort(this SerialPort port)
         {
             string response = port.ReadLine().TrimEnd();
             Trace.WriteLine(port.PortName + mY.Qd.QZf(6672) + response);
@@ -38,13 +38,13 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void OpenAndVerifyDevice(this SerialPort port, string deviceSerial, string micType, string micSerial)
+        internal static void PrepareDevice(this SerialPort port, string deviceSerial, string micType, string micSerial)
         {
             // Open throws if the port is busy or missing, and the port is left open when a later
             // check throws.
             port.Open();
-            port.WriteCommand(mY.Qd.QZf(6678));
-            string[] identification = port.ReadResponse().Split(',');
+            port.WriteToPort(mY.Qd.QZf(6678));
+            string[] identification = port.ReadFromPort().Split(',');
             // The identification must have exactly four fields, with the model in the second and
             // the device serial in the third; any other reply stops before the microphone is
             // checked.
@@ -52,8 +52,8 @@ namespace UJ
             {
                 throw new Exception(string.Format(TordeZo.BuildingAcoustics.Properties.Resources.ErrorRemote_Xl2NotFoundScanRequired, deviceSerial));
             }
-            port.WriteCommand(mY.Qd.QZf(6702));
-            string connectedType = port.ReadResponse();
+            port.WriteToPort(mY.Qd.QZf(6702));
+            string connectedType = port.ReadFromPort();
             string connectedSerial = string.Empty;
             if (connectedType == mY.Qd.QZf(6744))
             {
@@ -61,10 +61,10 @@ namespace UJ
             }
             else
             {
-                port.WriteCommand(mY.Qd.QZf(6758));
+                port.WriteToPort(mY.Qd.QZf(6758));
                 // The microphone serial arrives as hexadecimal in the second field and is compared
                 // as a decimal string, so "1F" must match a stored serial of "31".
-                connectedSerial = Convert.ToInt64(port.ReadResponse().Split(',')[1], 16).ToString();
+                connectedSerial = Convert.ToInt64(port.ReadFromPort().Split(',')[1], 16).ToString();
             }
             // The expected text is built only for the error message; the match itself compares
             // type and serial separately.
@@ -82,7 +82,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<double> QuerySettlingAsync(this SerialPort port, TordeZo.BuildingAcoustics.Xl2Device xl2)
+        internal static async Task<double> GetMeasurementTimeLeft(this SerialPort port, TordeZo.BuildingAcoustics.Xl2Device xl2)
         {
             port.WriteLine(mY.Qd.QZf(24678));
             string response = (await port.ReadLineAsync()).TrimEnd();
@@ -114,7 +114,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<string> QueryStateAsync(this SerialPort port, TordeZo.BuildingAcoustics.Xl2Device xl2, bool getTimer, bool showStopped)
+        internal static async Task<string> GetMeasurementActive(this SerialPort port, TordeZo.BuildingAcoustics.Xl2Device xl2, bool getTimer, bool showStopped)
         {
             port.WriteLine(mY.Qd.QZf(25000));
             string response = (await port.ReadLineAsync()).TrimEnd();
@@ -176,7 +176,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<string> QueryLevelAsync(this SerialPort port, TordeZo.BuildingAcoustics.Core.ImportLevel level)
+        internal static async Task<string> Xl2GetData(this SerialPort port, TordeZo.BuildingAcoustics.Core.ImportLevel level)
         {
             // Lower and upper limits pick their own names; every other level falls back to the
             // third name.
@@ -189,7 +189,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<string> QueryResultAsync(this SerialPort port)
+        internal static async Task<string> Xl2GetDataDefault(this SerialPort port)
         {
             port.WriteLine(mY.Qd.QZf(25540));
             string response = (await port.ReadLineAsync()).TrimEnd();
@@ -198,7 +198,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<string> QuerySystemErrorAsync(this SerialPort port)
+        internal static async Task<string> ReadLineAfterLineHasStopped(this SerialPort port)
         {
             port.WriteLine(mY.Qd.QZf(25624));
             string response = (await port.ReadLineAsync()).TrimEnd();
@@ -209,14 +209,14 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string SelectMeasureFunction(this SerialPort port, string function)
+        internal static string Xl2ClearStorage(this SerialPort port, string function)
         {
             try
             {
                 // Changing the function can take longer than a normal reply, so the timeout is
                 // raised here and always restored to one second in finally.
                 port.ReadTimeout = 10000;
-                port.WriteCommand(mY.Qd.QZf(6802) + function);
+                port.WriteToPort(mY.Qd.QZf(6802) + function);
                 port.WriteLine(mY.Qd.QZf(6840));
                 string response = port.ReadLine().TrimEnd();
                 Trace.WriteLine(port.PortName + mY.Qd.QZf(6870) + response);
@@ -240,7 +240,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetValueIfDifferent(this SerialPort port, string setting, int value)
+        internal static void WriteSetting(this SerialPort port, string setting, int value)
         {
             port.WriteLine(mY.Qd.QZf(6964) + setting);
             string response = port.ReadLine().TrimEnd();
@@ -256,7 +256,7 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadAllExisting(this SerialPort port)
+        internal static string ReadAvailable(this SerialPort port)
         {
             string text = port.ReadExisting();
             Trace.WriteLine(text);
@@ -264,9 +264,9 @@ namespace UJ
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static async Task<bool> WriteAndVerifyAsync(this SerialPort port, string cmd, string expectedAnswer, TordeZo.BuildingAcoustics.Core.ParsedMeasurement pm)
+        internal static async Task<bool> SendAndExpect(this SerialPort port, string cmd, string expectedAnswer, TordeZo.BuildingAcoustics.Core.ParsedMeasurement pm)
         {
-            port.WriteCommand(cmd);
+            port.WriteToPort(cmd);
             string answer = await port.ReadResponseAsync();
             // On mismatch the error is stored on the measurement and false returned, so callers
             // read the outcome from the return value and pm.Error.
