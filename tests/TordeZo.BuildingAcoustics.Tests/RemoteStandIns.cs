@@ -152,9 +152,10 @@ namespace TordeZo.BuildingAcoustics.Tests
 
     /// <summary>
     /// WPF is not there under Mono. The program's assembly carries a WPF attribute (ThemeInfo),
-    /// which Mono's resource lookup reads, and the meter's state colours are WPF brushes. This
-    /// supplies the few WPF types the remote code touches as empty shells, built when Mono asks
-    /// for the WPF assemblies.
+    /// which Mono's resource lookup reads, the meter's state colours are WPF brushes, and the
+    /// licence check's class holds the main view (a UserControl) in a field. This supplies the few
+    /// WPF types the remote code touches as empty shells, built when Mono asks for the WPF
+    /// assemblies.
     /// </summary>
     internal static class MonoWpfShells
     {
@@ -187,6 +188,10 @@ namespace TordeZo.BuildingAcoustics.Tests
                     il.Emit(OpCodes.Call, typeof(Attribute).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null));
                     il.Emit(OpCodes.Ret);
                     themeInfo.CreateTypeInfo();
+                    var userControl = module.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public);
+                    userControl.DefineDefaultConstructor(MethodAttributes.Public);
+                    userControl.CreateTypeInfo();
+                    module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateTypeInfo();
                 }
                 else if (name == "PresentationCore")
                 {

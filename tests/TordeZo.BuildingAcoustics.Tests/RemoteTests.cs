@@ -24,14 +24,6 @@ namespace TordeZo.BuildingAcoustics.Tests
             return vm;
         }
 
-        /// <summary>Scans and assigns the only meter to both rooms, as the dialog's OK does.</summary>
-        private static void ScanAndAssign(RemoteViewModel vm)
-        {
-            vm.Scan();
-            vm.DeviceList.Single().Room = Room.Both;
-            vm.CommitRemoteDevices();
-        }
-
         [Fact]
         public void ScanFindsMetersWithTheirLicencesAndSkipsASilentPort()
         {
@@ -51,6 +43,8 @@ namespace TordeZo.BuildingAcoustics.Tests
                 Assert.Equal((true, true, true, Resources.License_ValidRtaRt60), (licensed.NewFw, licensed.ValidLicense, licensed.EapLicense, licensed.Status));
                 var unlicensed = vm.DeviceList[1];
                 Assert.Equal((Resources.Text_NoAsd, false, Resources.License_Missing), (unlicensed.MicInfo, unlicensed.ValidLicense, unlicensed.Status));
+                // Nothing is saved for sequential work, so the licensed meter alone takes both rooms.
+                Assert.Equal((Room.Both, Room.None), (licensed.Room, unlicensed.Room));
                 Assert.True(meter.WaitFor("rx SYS_SHUTDOWN!", 2000));
             }
         }
@@ -98,10 +92,10 @@ namespace TordeZo.BuildingAcoustics.Tests
                 Assert.Single(vm.DeviceList);
                 Assert.True(vm.ValidConfig);
 
-                // Sequential work keeps an assignment of its own, to both rooms at once.
+                // Sequential work keeps an assignment of its own; with none saved, both rooms.
                 vm.Simultaneous = false;
                 Assert.Equal(new[] { Room.None, Room.Both }, vm.AvailableRooms.ToArray());
-                Assert.Equal(Room.None, vm.DeviceList.Single().Room);
+                Assert.Equal(Room.Both, vm.DeviceList.Single().Room);
             }
         }
 
@@ -132,7 +126,7 @@ namespace TordeZo.BuildingAcoustics.Tests
                 var meter = rig.Meter("A2A-00005-E0", "110,103");
                 rig.RegisterPorts();
                 var vm = NewViewModel(usePa3: true);
-                ScanAndAssign(vm);
+                vm.Scan();
                 await vm.ScanPa3();
                 Assert.Equal(Resources.Error_Pa3AmplifierNotFound, vm.Error);
                 var scanLines = meter.Lines.Count;
@@ -152,7 +146,7 @@ namespace TordeZo.BuildingAcoustics.Tests
                 var meter = rig.Meter("A2A-00006-E0", "110,103");
                 rig.RegisterPorts();
                 var vm = NewViewModel();
-                ScanAndAssign(vm);
+                vm.Scan();
 
                 // The preparation's identity query is a hidden text: a blank line the meter does not answer.
                 var result = (await vm.ExecuteAsync()).Single();
