@@ -549,7 +549,7 @@ namespace TordeZo.BuildingAcoustics
       }
       else if(UsePa3Amplifier && primaryBlock.Group == Group.Rt60)
       {
-        // This stops the signal that the meters generated for the reverberation step.
+        // This ends the amplifier's on and off cycle of the reverberation step.
         _remote.Stop();
       }
       return results;
