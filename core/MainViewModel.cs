@@ -106,28 +106,28 @@ namespace TordeZo.BuildingAcoustics.Core
         public double AreaOfCommonPartition
         {
             get { return this.areaOfCommonPartition; }
-            set { this.SetChanged(ref this.areaOfCommonPartition, value); }
+            set { if (this.SetChanged(ref this.areaOfCommonPartition, value) && Settings != null) this.Calculate(); }
         }
 
         /// <summary>m³</summary>
         public double SourceRoomVolume
         {
             get { return this.sourceRoomVolume; }
-            set { this.SetChanged(ref this.sourceRoomVolume, value); }
+            set { if (this.SetChanged(ref this.sourceRoomVolume, value) && Settings != null) this.Calculate(); }
         }
 
         /// <summary>m³</summary>
         public double ReceivingRoomVolume
         {
             get { return this.receivingRoomVolume; }
-            set { this.SetChanged(ref this.receivingRoomVolume, value); }
+            set { if (this.SetChanged(ref this.receivingRoomVolume, value) && Settings != null) this.Calculate(); }
         }
 
         /// <summary>Angle of incidence of the loudspeaker on the facade, degrees.</summary>
         public double AngleOfIncidence
         {
             get { return this.angleOfIncidence; }
-            set { this.SetChanged(ref this.angleOfIncidence, value); }
+            set { if (this.SetChanged(ref this.angleOfIncidence, value) && Settings != null) this.Calculate(); }
         }
 
         public string AreaUnit => "m²";
@@ -500,9 +500,11 @@ namespace TordeZo.BuildingAcoustics.Core
             plotModel.InvalidatePlot(true);
         }
 
-        private void SetChanged<T>(ref T storage, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        private bool SetChanged<T>(ref T storage, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            if (this.SetProperty(ref storage, value, propertyName)) HasChanged = true;
+            if (!this.SetProperty(ref storage, value, propertyName)) return false;
+            HasChanged = true;
+            return true;
         }
     }
 }

@@ -104,7 +104,12 @@ namespace TordeZo.BuildingAcoustics
       set { SetProperty(ref _validConfig, value); }
     }
 
-    public string Error { get; private set; }
+    private string _error;
+    public string Error
+    {
+      get { return _error; }
+      private set { SetProperty(ref _error, value); }
+    }
 
     private int _measurementCount;
 
@@ -263,7 +268,7 @@ namespace TordeZo.BuildingAcoustics
       DeviceList = Remote.Xl2GetDevices(MicrophoneCorrectionList);
       FixAssignedDevices();
       if(DeviceList != null) foreach(var x in DeviceList) x.PropertyChanged += DeviceList_PropertyChanged;
-      OnPropertyChanged(MethodBase.GetCurrentMethod().Name);
+      OnPropertyChanged(nameof(DeviceList));
       ValidConfig = GetValidConfig();
 
       if(DeviceList == null) return;
@@ -288,7 +293,7 @@ namespace TordeZo.BuildingAcoustics
     {
       switch (e.PropertyName)
       {
-        case nameof(Xl2Device.ActualRoom): ValidConfig = GetValidConfig(); break;
+        case nameof(Xl2Device.Room): ValidConfig = GetValidConfig(); break;
         case nameof(Xl2Device.ValidLicense):
           FixAssignedDevices();
           ValidConfig = GetValidConfig();

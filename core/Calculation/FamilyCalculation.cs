@@ -16,7 +16,7 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
         public const string LimitedFlag = "*";
 
         public const string LimitedNote =
-            "* Background noise 6 dB or less below the level: corrected by 1.3 dB, the value is a limit of measurement.";
+            "* Background noise within 6 dB of the level:\ncorrected by 1.3 dB, the value is a limit.";
 
         /// <summary>The calculation of the family; a family with its own rules gets its class here.</summary>
         public static FamilyCalculation For(StandardFamily standardFamily)

@@ -150,7 +150,7 @@ namespace TordeZo.BuildingAcoustics.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to *.txt.
+        ///   Looks up a localized string similar to *.sir.
         /// </summary>
         public static string Filter_Data {
             get {

@@ -17,7 +17,9 @@ namespace TordeZo.BuildingAcoustics.UI
         static ValueBox()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ValueBox), new FrameworkPropertyMetadata(typeof(ValueBox)));
-            // RangeBase's default Maximum of 1 would clamp every value typed into the box.
+            // RangeBase's default range 0..1 would clamp every value typed into the box, and
+            // microphone corrections may be negative.
+            MinimumProperty.OverrideMetadata(typeof(ValueBox), new FrameworkPropertyMetadata(-1000.0));
             MaximumProperty.OverrideMetadata(typeof(ValueBox), new FrameworkPropertyMetadata(1000.0));
         }
         #endregion

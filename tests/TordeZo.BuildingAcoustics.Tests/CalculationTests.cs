@@ -70,6 +70,10 @@ namespace TordeZo.BuildingAcoustics.Tests
             Assert.Equal(Airborne[7] + 4, model.DataTable[10].RefValue);
             Assert.Equal(X(10), model.DataTable[10].Value, 1);
             Assert.NotNull(model.ReferenceLevel);
+
+            // A new partition area recalculates by itself: R′ = X + 10 lg(40/16) = X + 4.0, R′w = 60.
+            model.AreaOfCommonPartition = 40;
+            Assert.Equal("R'_w = 60 dB", model.SecondRatingValue);
         }
 
         [Fact]
