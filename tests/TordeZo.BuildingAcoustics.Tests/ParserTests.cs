@@ -89,5 +89,18 @@ namespace TordeZo.BuildingAcoustics.Tests
             Assert.True(measurement.Data.All(double.IsNaN));
             Assert.Equal(Core.Properties.Resources.Error_Parser_NoData, measurement.Error);
         }
+
+        [Fact]
+        public void EmbeddedLicenceWithoutKeyIsRefused()
+        {
+            // A data file whose general chunk embeds a licence chunk: without the key resources
+            // the licence can't be read, so the import goes on to the online check (which refuses).
+            var chunk = new byte[4 + 32];
+            chunk[0] = 1;
+            var file = Encoding.ASCII.GetBytes(Controller.Magics.GeneralChunk).Concat(BitConverter.GetBytes(8 + chunk.Length))
+                .Concat(Encoding.ASCII.GetBytes(Controller.Magics.LicenseFile)).Concat(BitConverter.GetBytes(chunk.Length)).Concat(chunk).ToArray();
+            using (var reader = new BinaryReader(new MemoryStream(Encoding.ASCII.GetBytes(Convert.ToBase64String(file)))))
+                Assert.Null(LicenseHelper.ReadLicenseFileBinary(reader));
+        }
     }
 }
