@@ -23,7 +23,7 @@ namespace TordeZo.BuildingAcoustics.Core
         /// </summary>
         public void Calculate()
         {
-            var family = FamilyCalculation.For(StandardFamily);
+            var family = FamilyCalculation.For(StandardFamily, SoundSource);
             var context = new CalculationContext(this);
             family.BuildCalculations(context);
 

@@ -19,10 +19,27 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
             "* Background noise 6 dB or less below the level: corrected by 1.3 dB, the value is a limit of measurement.";
 
         /// <summary>The calculation of the family; a family with its own rules gets its class here.</summary>
-        public static FamilyCalculation For(StandardFamily standardFamily)
+        public static FamilyCalculation For(StandardFamily standardFamily, SoundSource soundSource)
         {
+            if (soundSource == SoundSource.DHammerRubberball) return new RubberBallCalculation();
             switch (standardFamily)
             {
+                case StandardFamily.ASTM:
+                    return new AstmCalculation();
+                case StandardFamily.EN_ISO_10140:
+                    return new Laboratory10140Calculation();
+                case StandardFamily.DIN_4109:
+                    return new Din4109Calculation();
+                case StandardFamily.SIA_2020:
+                    return new Sia2020Calculation();
+                case StandardFamily.NEN_5077_2016:
+                    return new Nen5077Calculation();
+                case StandardFamily.FinnishTairisaTilaSiistaKorjaus:
+                case StandardFamily.TairisaTilaSiistaKorjaus:
+                case StandardFamily.FinnishTilavaatimukset:
+                case StandardFamily.Tilavaatimukset:
+                case StandardFamily.Svenska:
+                    return new NordicCalculation();
                 default:
                     return new FamilyCalculation();
             }
@@ -190,24 +207,21 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
                 {
                     Frequency = Const.Frequencies[i],
                     Value = quantity.Data[i],
-                    RefValue = rated ? rating.Reference[i] : double.NaN,
+                    RefValue = rated && rating.Reference != null ? rating.Reference[i] : double.NaN,
                     Flag = quantity.Flags?[i]
                 }).ToList()
             };
 
             if (rated)
             {
-                state.ReferenceLevel = new Measurement
+                state.ReferenceLevel = rating.Reference == null ? null : new Measurement
                 {
                     Name = "Reference curve", Block = new Block(group, 0), BlockName = "Ref.", BlockNameWithSubscript = "Ref.",
                     IsResult = true, Is1ThirdOctave = true, Data = rating.Reference
                 };
                 state.RatingCorrections = rating.Corrections;
                 var impact = c.StandardPart == StandardPart.Impact;
-                state.RatingValue = impact
-                    ? string.Format("{0} (C_I) = {1} ({2}) dB", quantity.RatingLabel, Number(rating.Value), Number(rating.Corrections[0].Value))
-                    : string.Format("{0} (C;C_tr) = {1} ({2};{3}) dB", quantity.RatingLabel, Number(rating.Value),
-                        Number(rating.Corrections[0].Value), Number(rating.Corrections[4].Value));
+                state.RatingValue = RatingText(quantity, rating, c);
                 if (c.Settings.Uncertainty && !(!impact && c.ReceivingRoomVolume < CalculationContext.SmallRoomVolume))
                     state.RatingValue += ", u = " + Standards.ToUncertaintyCorrectionValue(c.StandardFamily, c.StandardPart)
                         .ToString(Const.Decimal1Digits, CultureInfo.InvariantCulture) + " dB";
@@ -218,6 +232,15 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
                 .Select(x => x.RatingLabel + " = " + Number(x.Value) + " dB").Take(2).ToList();
             state.SecondRatingValue = second.Count == 0 ? null : string.Join("\n", second);
             return state;
+        }
+
+        /// <summary>The rating "label (terms) = value (terms) dB": CI for impact, C and Ctr otherwise.</summary>
+        protected virtual string RatingText(Quantity quantity, Rating rating, CalculationContext c)
+        {
+            return c.StandardPart == StandardPart.Impact
+                ? string.Format("{0} (C_I) = {1} ({2}) dB", quantity.RatingLabel, Number(rating.Value), Number(rating.Corrections[0].Value))
+                : string.Format("{0} (C;C_tr) = {1} ({2};{3}) dB", quantity.RatingLabel, Number(rating.Value),
+                    Number(rating.Corrections[0].Value), Number(rating.Corrections[4].Value));
         }
 
         /// <summary>A whole-decibel number in the invariant culture; NaN as Const.NaNString.</summary>

@@ -41,7 +41,7 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
         // ISO 717-1 table 4: spectrum No. 1 (C) and No. 2 (Ctr), 50 Hz to 5 kHz, and in octaves 63 Hz to 4 kHz.
         private static readonly double[] Spectrum1 =
             { -40, -36, -33, -29, -26, -23, -21, -19, -17, -15, -13, -12, -11, -10, -9, -9, -9, -9, -9, -9, -9 };
-        private static readonly double[] Spectrum2 =
+        internal static readonly double[] Spectrum2 =
             { -25, -23, -21, -20, -20, -18, -16, -15, -14, -13, -12, -11, -9, -8, -9, -10, -11, -13, -15, -16, -18 };
         private static readonly double[] Spectrum1Octave =
             { N, -31, N, N, -21, N, N, -14, N, N, -8, N, N, -5, N, N, -4, N, N, -4, N };

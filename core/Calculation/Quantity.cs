@@ -19,7 +19,13 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
         /// <summary>The calculations the quantity is built from.</summary>
         public List<Measurement> Children { get; set; } = new List<Measurement>();
 
-        /// <summary>Symbol of the single-number value: "D_nT" gives "D_nT,w", "R'" gives "R'_w".</summary>
-        public string RatingLabel => Symbol.Contains("_") ? Symbol + ",w" : Symbol + "_w";
+        private string ratingLabel;
+
+        /// <summary>Symbol of the single-number value: "D_nT" gives "D_nT,w", "R'" gives "R'_w"; a family may name its own.</summary>
+        public string RatingLabel
+        {
+            get { return ratingLabel ?? (Symbol.Contains("_") ? Symbol + ",w" : Symbol + "_w"); }
+            set { ratingLabel = value; }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TordeZo.BuildingAcoustics.Core.Calculation
 {
@@ -20,5 +21,11 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
         public string SecondRatingValue { get; set; }
 
         public IList<RatingCorrection> RatingCorrections { get; set; } = new List<RatingCorrection>();
+
+        /// <summary>Puts a further rating of a family first; at most two lines stay.</summary>
+        public void InsertSecondRating(string line)
+        {
+            SecondRatingValue = string.Join("\n", new[] { line }.Concat(SecondRatingValue?.Split('\n') ?? new string[0]).Take(2));
+        }
     }
 }
