@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TordeZo.BuildingAcoustics.Core.Calculation
 {
@@ -17,7 +18,7 @@ namespace TordeZo.BuildingAcoustics.Core.Calculation
             var correction = Spectra.Lg(c.ReceivingRoomVolume / (6 * Spectra.T0 * c.AreaOfCommonPartition));
             quantity.Symbol = "R'_ges";
             quantity.RatingLabel = "R'_w,ges";
-            quantity.Data = Spectra.Map((d, _) => d - correction, quantity.Data, quantity.Data);
+            quantity.Data = quantity.Data.Select(d => d - correction).ToArray();
             return quantity;
         }
 
