@@ -4,6 +4,9 @@ using TordeZo.BuildingAcoustics.Core;
 using TordeZo.BuildingAcoustics.Core.Data;
 using Xunit;
 
+// The tests share the program's user settings (Settings.Default) and the PA3 port: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TordeZo.BuildingAcoustics.Tests
 {
     public class SettingsTests
@@ -94,6 +97,25 @@ namespace TordeZo.BuildingAcoustics.Tests
             Assert.Equal("M4261", stored.Type);
             Assert.Equal("1234", stored.SerialNumber);
             Assert.Equal(1.5, stored.Data[20]);
+        }
+
+        [Theory]
+        [InlineData(StandardPart.Airborne, false, 30, "L1 1|L2 1|B|T")]
+        [InlineData(StandardPart.Airborne, false, 20, "L1 1|L1Corner 1|L2 1|L2Corner 1|B|BCorner|T")]
+        [InlineData(StandardPart.Airborne, true, 30, "L1 1+L2 1|B|T")]
+        [InlineData(StandardPart.Airborne, true, 20, "L1 1+L2 1|L1Corner 1+L2Corner 1|B|BCorner|T")]
+        [InlineData(StandardPart.Impact, false, 30, "L2 1|B|T")]
+        [InlineData(StandardPart.Impact, true, 20, "L2 1|L2Corner 1|B|BCorner|T")]
+        public void RemoteStepsFollowThePartTheModeAndTheRoomSize(StandardPart part, bool simultaneous, double volume, string steps)
+        {
+            var settings = new ApplicationSettings { Mapping = Mapping.CreateDefault(), AirbornePositions = 1, ImpactPositions = 1, Simultaneous = simultaneous };
+            SetUserSetting("ApplicationSettings", settings.ToString());
+            var project = settings.CopyTo(StandardFamily.BauSchG_DIN_4109, part, SoundSource.Everything, TestArrangement.Standard, MeasurementMethod.LabShort);
+            var remote = new RemoteViewModel();
+            remote.Init(StandardFamily.BauSchG_DIN_4109, part, SoundSource.Everything, MeasurementMethod.LabShort, volume, volume, 0,
+                project, new List<DataMicrophoneCorrection>(), ImportLevel.Off);
+
+            Assert.Equal(steps, string.Join("|", remote.MeasurementTypeList.Select(t => string.Join("+", t.Blocks.Select(b => b.GetName(project.Mapping))))));
         }
     }
 }
