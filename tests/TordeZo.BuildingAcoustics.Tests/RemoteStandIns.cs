@@ -153,9 +153,9 @@ namespace TordeZo.BuildingAcoustics.Tests
     /// <summary>
     /// WPF is not there under Mono. The program's assembly carries a WPF attribute (ThemeInfo),
     /// which Mono's resource lookup reads, the meter's state colours are WPF brushes, and the
-    /// licence check's class holds the main view (a UserControl) in a field. This supplies the few
-    /// WPF types the remote code touches as empty shells, built when Mono asks for the WPF
-    /// assemblies.
+    /// licence check's class holds the main view (a UserControl) in a field, and the value converters
+    /// implement IValueConverter. This supplies the few WPF types the code below the windows
+    /// touches as empty shells, built when Mono asks for the WPF assemblies.
     /// </summary>
     internal static class MonoWpfShells
     {
@@ -192,6 +192,11 @@ namespace TordeZo.BuildingAcoustics.Tests
                     userControl.DefineDefaultConstructor(MethodAttributes.Public);
                     userControl.CreateTypeInfo();
                     module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateTypeInfo();
+                    var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+                    foreach (var method in new[] { "Convert", "ConvertBack" })
+                        converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
+                            typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
+                    converter.CreateTypeInfo();
                 }
                 else if (name == "PresentationCore")
                 {
