@@ -2,8 +2,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using TordeZo.BuildingAcoustics.Core;
-using Group = TordeZo.BuildingAcoustics.Core.Group;
-using Groups = TordeZo.BuildingAcoustics.Core.Groups;
 using TordeZo.BuildingAcoustics.Properties;
 using System.Collections.Generic;
 using System.Globalization;
