@@ -27,7 +27,7 @@ namespace TordeZo.BuildingAcoustics.Core
 
         public const string SoundReductionIndex = " R'w";
         public const string SoundInsulationIndexGeneral = " DnT,w";
-        public const string SoundInsulationIndex = " D2m,nT,w";
+        public const string SoundInsulationIndex = " D2m,n,w";
         public const string SoundReductionImpactIndex = " L'n,w";
         public const string SoundReductionImpactIndex0 = " L'nT,w";
         public const string FacadeSoundInstullationIndex = " D2m,nT,w";
