@@ -125,10 +125,11 @@ namespace TordeZo.BuildingAcoustics.Core
             NumberOfTest = ReadString(reader);
             DateOfTest = DateTime.FromBinary(reader.ReadInt64());
             Date = reader.ReadBoolean() ? DateTime.FromBinary(reader.ReadInt64()) : (DateTime?) null;
-            AreaOfCommonPartition = reader.ReadDouble();
-            SourceRoomVolume = reader.ReadDouble();
-            ReceivingRoomVolume = reader.ReadDouble();
-            AngleOfIncidence = reader.ReadDouble();
+            // Set past the setters, which recalculate: Load calculates once at the end.
+            SetChanged(ref areaOfCommonPartition, reader.ReadDouble(), nameof(AreaOfCommonPartition));
+            SetChanged(ref sourceRoomVolume, reader.ReadDouble(), nameof(SourceRoomVolume));
+            SetChanged(ref receivingRoomVolume, reader.ReadDouble(), nameof(ReceivingRoomVolume));
+            SetChanged(ref angleOfIncidence, reader.ReadDouble(), nameof(AngleOfIncidence));
             Image = ReadBytes(reader);
             StandardFamily = (StandardFamily) reader.ReadInt32();
             StandardPart = (StandardPart) reader.ReadInt32();

@@ -244,10 +244,11 @@ namespace TordeZo.BuildingAcoustics.Core
             NumberOfTest = null;
             Date = null;
             Image = null;
-            AreaOfCommonPartition = 0;
-            SourceRoomVolume = 0;
-            ReceivingRoomVolume = 0;
-            AngleOfIncidence = 0;
+            // Set past the setters, which recalculate: UpdateSettings calculates once at the end.
+            SetChanged(ref areaOfCommonPartition, 0, nameof(AreaOfCommonPartition));
+            SetChanged(ref sourceRoomVolume, 0, nameof(SourceRoomVolume));
+            SetChanged(ref receivingRoomVolume, 0, nameof(ReceivingRoomVolume));
+            SetChanged(ref angleOfIncidence, 0, nameof(AngleOfIncidence));
             Measurements.Clear();
             UpdateSettings(settings, standardPart, soundSource, testArrangement, measurementMethod);
             HasChanged = false;
